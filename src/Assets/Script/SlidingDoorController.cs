@@ -305,7 +305,7 @@ public class SlidingDoorController : MonoBehaviour
             case SideOption.Auto:
             default:
                 Transform t = door != null ? door : transform;
-                return (t.localPosition.x < 0f) ? 1f : -1f;
+                return (t.localPosition.x < 0f) ? -1f : 1f;
         }
     }
 }
