@@ -114,7 +114,7 @@ namespace UnityEngine
             }
         }
 
-        static float Wrap(float a) { a %= 360f; return a < 0f ? a + 360f : a; }
+        static float Wrap(float a) { a %= 360f; if (a < 0f) a += 360f; return a >= 360f ? 0f : a; }
 
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
