@@ -29,7 +29,7 @@ while (!quit && (line = Console.ReadLine()) != null)
             case "drag": scene.Drag(new Vector2(N(1), N(2)), new Vector2(N(3), N(4))); break;
             case "button": if (!scene.Button(a[1])) Console.WriteLine($"button {a[1]}: not visible or not interactable"); break;
             case "key": scene.Key(Enum.Parse<KeyCode>(a[1], true)); break;
-            case "focus": scene.Focus(a[1] == "on"); break;
+            case "focus": StandIn.SetFocus(a[1] == "on"); break;
             case "wait": scene.Wait(N(1)); break;
             default: Console.WriteLine(Usage); continue;
         }

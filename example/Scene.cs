@@ -11,7 +11,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Die Szene, wie der Editor sie hält: Objekte inaktiv angelegt, Komponenten hinzugefügt (der Editor ruft dabei
 /// Reset), Inspector-Werte gesetzt, beim Laden OnValidate, dann aktiviert. Dazu die Eingabe, die sonst der
-/// Unity-Player liefert (Klick, Tippen, Ziehen, Taste, Fokus, Warten bei 60 Frames pro Sekunde).
+/// Unity-Player liefert (Klick, Tippen, Ziehen, Taste, Warten bei 60 Frames pro Sekunde).
 /// </summary>
 public class Scene
 {
@@ -255,8 +255,6 @@ public class Scene
         StandIn.SetKey(key, false);
         Frames(1);
     }
-
-    public void Focus(bool hasFocus) { StandIn.SetFocus(hasFocus); Frames(1); }
 
     /// <summary>Klickt die Mitte eines sichtbaren, bedienbaren Buttons; false, wenn es ihn so nicht gibt.</summary>
     public bool Button(string name)
