@@ -34,50 +34,41 @@ public class ClickRuleTests : SceneTest
         }
         finally { ClickInteractor.OnClick -= takeGate; }
 
-        OpenLeftDoorViewAfterOneFrame();
+        OpenLeftDoorView();
         s.Click(RightDoorPx);
         Assert.False(s.rightDoor.IsOpen);
-    }
-
-    void OpenLeftDoorViewAfterOneFrame()
-    {
-        s.Frames(1);
-        OpenLeftDoorView();
     }
 
     [Fact]
     public void DragPastThresholdIsNoClickButSmallMoveIs()
     {
-        var clicks = new List<ClickInteractor.ClickInfo>();
-        System.Action<ClickInteractor.ClickInfo> record = clicks.Add;
-        ClickInteractor.OnClick += record;
-        try
-        {
-            s.Drag(FlowPx, FlowPx + new Vector2(10, 0));
-            Assert.Single(clicks);
-            Assert.Equal("Flow", clicks[0].hit.collider.name);
-            s.Drag(LeftDoorPx, LeftDoorPx + new Vector2(20, 0));
-            Assert.Single(clicks);
-            Assert.False(s.leftDoor.IsOpen);
-        }
-        finally { ClickInteractor.OnClick -= record; }
+        var clicks = Clicks(() => s.Drag(FlowPx, FlowPx + new Vector2(10, 0)));
+        Assert.Equal("Flow", Assert.Single(clicks).hit.collider.name);
+        Assert.Empty(Clicks(() => s.Drag(LeftDoorPx, LeftDoorPx + new Vector2(20, 0))));
+        Assert.False(s.leftDoor.IsOpen);
     }
 
     [Fact]
     public void ClickReportsUIAndTouch()
     {
-        var clicks = new List<ClickInteractor.ClickInfo>();
-        System.Action<ClickInteractor.ClickInfo> record = clicks.Add;
-        ClickInteractor.OnClick += record;
-        try
+        var clicks = Clicks(() =>
         {
             s.Click(new Vector2(890, 100));
             s.Tap(FlowPx);
-        }
-        finally { ClickInteractor.OnClick -= record; }
+        });
         Assert.True(clicks[0].overUIOnRelease && !clicks[0].hasHit && !clicks[0].isTouch && clicks[0].pointerId == -1);
         Assert.True(clicks[1].isTouch && clicks[1].pointerId == 0 && clicks[1].hasHit && !clicks[1].overUIOnRelease);
         Assert.True(s.flowBinding.panelRoot.activeSelf);
+    }
+
+    List<ClickInteractor.ClickInfo> Clicks(System.Action act)
+    {
+        var clicks = new List<ClickInteractor.ClickInfo>();
+        System.Action<ClickInteractor.ClickInfo> record = clicks.Add;
+        ClickInteractor.OnClick += record;
+        try { act(); }
+        finally { ClickInteractor.OnClick -= record; }
+        return clicks;
     }
 }
 
