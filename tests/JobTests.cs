@@ -17,6 +17,7 @@ public class JobTests : SceneTest
         s.Click(LeftDoorPx);
         Assert.True(s.leftDoor.IsOpen);
         Assert.False(s.rightDoor.IsOpen);
+        Assert.True(s.leftBinding.panelRoot.activeSelf && !s.hatchBinding.contentRoot.activeSelf);
     }
 
     [Fact]
