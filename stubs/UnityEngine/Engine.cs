@@ -157,11 +157,7 @@ namespace UnityEngine
         }
 
         /// <summary>Fokus der Anwendung: OnApplicationFocus an alle aktiven Skripte.</summary>
-        public static void SetFocus(bool hasFocus)
-        {
-            foreach (var b in Lifecycle.behaviours.ToList())
-                if (b.isActiveAndEnabled) Lifecycle.Call(b, "OnApplicationFocus", hasFocus);
-        }
+        public static void SetFocus(bool hasFocus) => Lifecycle.Each("OnApplicationFocus", null, hasFocus);
 
         /// <summary>Zerstört alle Objekte und leert die Eingabe; frameCount zählt weiter.</summary>
         public static void Reset()
