@@ -66,9 +66,13 @@ public class Scene
         return go;
     }
 
-    // [SerializeField]-Felder setzt der Serializer auch, wenn sie privat sind
-    static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+    // [SerializeField]-Felder setzt der Serializer auch, wenn sie privat sind; andere private Felder nicht
+    public static void Set(object target, string field, object value)
+    {
+        var f = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+        if (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) throw new InvalidOperationException($"'{field}' wird nicht serialisiert");
+        f.SetValue(target, value);
+    }
 
     static PanelBinder.Binding Bind(GameObject panel, GameObject target, GameObject defaultChild, GameObject secondChild) =>
         new PanelBinder.Binding { panelRoot = panel, defaultChild = defaultChild, secondChild = secondChild, targetObjects = new List<GameObject> { target } };

@@ -14,6 +14,9 @@ public class JobTests : SceneTest
     {
         s.Click(HatchPx);
         Assert.True(s.hatch.IsOpen);
+        // ein Tippen (der Player simuliert dazu die Maus) ist ein Klick, nicht zwei
+        Assert.True(Assert.Single(Clicks(() => s.Tap(FlowPx))).isTouch);
+        Assert.True(s.flowBinding.panelRoot.activeSelf);
         s.Click(LeftDoorPx);
         Assert.True(s.leftDoor.IsOpen);
         Assert.False(s.rightDoor.IsOpen);
@@ -46,6 +49,25 @@ public class JobTests : SceneTest
         s.hatch.ToggleOpen();
         s.Wait(0.6f);
         Near(new Vector3(0f, 0.9f, -2.2f), hatch.localPosition);
+
+        // Im Inspector gesetzt: eine eigene Klappe, Achse, Winkel und Dauer
+        var rig = new GameObject("Rig");
+        rig.SetActive(false);
+        var lid = new GameObject("Lid").transform;
+        lid.position = new Vector3(0f, 0f, 1f);
+        var own = rig.AddComponent<HatchDoorController>();
+        own.pivot = rig.transform;
+        Scene.Set(own, "door", lid);
+        Scene.Set(own, "localAxis", Vector3.up);
+        Scene.Set(own, "openAngle", 90f);
+        Scene.Set(own, "duration", 0.2f);
+        Scene.Set(own, "angleCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+        rig.SetActive(true);
+        s.Frames(1);
+        own.Open();
+        s.Wait(0.25f);
+        Near(new Vector3(1f, 0f, 0f), lid.position);
+        Assert.Equal(Quaternion.identity, rig.transform.rotation);
     }
 
     [Fact]
@@ -82,6 +104,25 @@ public class JobTests : SceneTest
         Assert.Equal(before.magnitude, after.magnitude, 2);
         Assert.Equal(3f, after.y, 2);
         Near(Vector3.zero, s.cam.transform.position + s.cam.transform.forward * after.magnitude, 0.05f);
+
+        // Gedrückt halten ohne Ziehen: die Kamera folgt dem Ziel weiter
+        Transform car = s.orbit.target;
+        StandIn.SetMouse(NothingPx);
+        StandIn.SetMouseButton(0, true);
+        s.Frames(1);
+        car.position += new Vector3(0f, 0f, -5f);
+        s.Wait(0.5f);
+        Near(after + new Vector3(0f, 0f, -5f), s.cam.transform.position, 0.05f);
+        // Snap bei gehaltener Taste: die Eingabe ruht, die Kamera fährt in die Snap-Pose
+        s.orbit.SnapToRightSide();
+        s.Wait(2f);
+        Near(car.position + new Vector3(10f, 3f, 0f), s.cam.transform.position, 0.05f);
+        StandIn.SetMouseButton(0, false);
+        s.Frames(1);
+        // Snap mit eigener Pitch unter der Start-Pitch: kurz darf sie darunter
+        s.orbit.SnapToYawFromStart(90f, true, 0f);
+        s.Wait(0.3f);
+        Assert.True(s.cam.transform.position.y < 0.5f, s.cam.transform.position.ToString());
     }
 
     [Fact]
@@ -167,13 +208,16 @@ public class JobTests : SceneTest
     public void Job11_PhysicsCableChainsSegmentsBetweenAnchors()
     {
         var joints = s.physicsCable.GetComponentsInChildren<ConfigurableJoint>();
-        Assert.Equal(24, joints.Length);
+        Assert.Equal(25, joints.Length); // das letzte Segment hängt am Vorgänger und am End-Anker
         Assert.All(joints, j => Assert.NotNull(j.GetComponent<CapsuleCollider>()));
         var start = s.physicsCable.startAnchor.GetComponent<Rigidbody>();
         Assert.True(start.isKinematic && s.physicsCable.endAnchor.GetComponent<Rigidbody>().isKinematic);
         Assert.Same(start, joints[0].connectedBody);
-        for (int i = 1; i < 23; i++) Assert.Same(joints[i - 1].GetComponent<Rigidbody>(), joints[i].connectedBody);
-        Assert.Same(s.physicsCable.endAnchor.GetComponent<Rigidbody>(), joints[23].connectedBody);
+        for (int i = 1; i < 24; i++) Assert.Same(joints[i - 1].GetComponent<Rigidbody>(), joints[i].connectedBody);
+        Assert.Same(joints[23].gameObject, joints[24].gameObject);
+        Assert.Same(s.physicsCable.endAnchor.GetComponent<Rigidbody>(), joints[24].connectedBody);
+        // Kein Gelenk ist beim Aufbau über sein Limit gespannt: die Kette behält ihre Länge
+        Assert.All(joints, j => Assert.True(j.linearLimit.limit >= Vector3.Distance(j.transform.position, j.connectedBody.transform.position)));
         var lr = s.physicsCable.GetComponent<LineRenderer>();
         Near(s.physicsCable.startAnchor.position, lr.GetPosition(0));
         Near(s.physicsCable.endAnchor.position, lr.GetPosition(lr.positionCount - 1));

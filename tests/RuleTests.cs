@@ -60,16 +60,6 @@ public class ClickRuleTests : SceneTest
         Assert.True(clicks[1].isTouch && clicks[1].pointerId == 0 && clicks[1].hasHit && !clicks[1].overUIOnRelease);
         Assert.True(s.flowBinding.panelRoot.activeSelf);
     }
-
-    List<ClickInteractor.ClickInfo> Clicks(System.Action act)
-    {
-        var clicks = new List<ClickInteractor.ClickInfo>();
-        System.Action<ClickInteractor.ClickInfo> record = clicks.Add;
-        ClickInteractor.OnClick += record;
-        try { act(); }
-        finally { ClickInteractor.OnClick -= record; }
-        return clicks;
-    }
 }
 
 public class DoorRuleTests : SceneTest

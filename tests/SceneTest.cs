@@ -35,6 +35,16 @@ public abstract class SceneTest : IDisposable
     protected static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.01f) =>
         Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
 
+    protected static List<ClickInteractor.ClickInfo> Clicks(Action act)
+    {
+        var clicks = new List<ClickInteractor.ClickInfo>();
+        Action<ClickInteractor.ClickInfo> record = clicks.Add;
+        ClickInteractor.OnClick += record;
+        try { act(); }
+        finally { ClickInteractor.OnClick -= record; }
+        return clicks;
+    }
+
     protected void OpenLeftDoorView()
     {
         s.Click(LeftDoorPx);

@@ -231,6 +231,7 @@ public class CableRope : MonoBehaviour
             var seg = new GameObject($"seg_{i:D2}");
             seg.layer = LayerMaskToLayer(collisionLayers);
             seg.transform.position = p;
+            seg.transform.rotation = Quaternion.LookRotation(end - start, Vector3.up); // Kapsel (Z) entlang des Kabels
             seg.transform.SetParent(segmentsRoot, true);
 
             // Collider
@@ -268,7 +269,7 @@ public class CableRope : MonoBehaviour
             var linear = new SoftJointLimitSpring { spring = linearSpring, damper = linearDamping };
             joint.linearLimitSpring = linear;
             joint.xMotion = joint.yMotion = joint.zMotion = ConfigurableJointMotion.Limited;
-            joint.linearLimit = new SoftJointLimit { limit = col.height * 0.6f };
+            joint.linearLimit = new SoftJointLimit { limit = eff / (segmentCount + 1) };
 
             // kleine Winkellimits (Biegen)
             joint.angularXMotion = joint.angularYMotion = joint.angularZMotion = ConfigurableJointMotion.Limited;
@@ -285,10 +286,16 @@ public class CableRope : MonoBehaviour
             segmentBodies.Add(rb);
         }
 
-        // letztes Segment an End-Anker hängen
+        // letztes Segment zusätzlich an End-Anker hängen (sein Gelenk zum Vorgänger bleibt)
         if (segmentBodies.Count > 0)
         {
-            var last = segmentBodies[segmentBodies.Count - 1].GetComponent<ConfigurableJoint>();
+            var prevJoint = segmentBodies[segmentBodies.Count - 1].GetComponent<ConfigurableJoint>();
+            var last = prevJoint.gameObject.AddComponent<ConfigurableJoint>();
+            last.autoConfigureConnectedAnchor = false;
+            last.anchor = last.connectedAnchor = Vector3.zero;
+            last.xMotion = last.yMotion = last.zMotion = ConfigurableJointMotion.Limited;
+            last.linearLimitSpring = prevJoint.linearLimitSpring;
+            last.linearLimit = prevJoint.linearLimit;
             last.connectedBody = GetOrAddKinematicBody(endAnchor.gameObject);
         }
 

@@ -40,7 +40,8 @@ public class ClickInteractor : MonoBehaviour
 
     void Update()
     {
-        if (Input.GetMouseButtonDown(0))
+        // Solange ein Finger liegt, ist die Maus nur aus dem Touch simuliert: der Klick kommt über den Touch-Weg
+        if (Input.GetMouseButtonDown(0) && Input.touchCount == 0)
         {
             _mouseDown = true;
             _mouseDownPos = Input.mousePosition;

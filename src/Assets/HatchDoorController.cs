@@ -10,20 +10,25 @@ using UnityEngine;
 public class HatchDoorController : MonoBehaviour
 {
     [Header("References")]
+    [SerializeField]
     [Tooltip("Das Transform, das rotiert (meist die Klappe selbst).")]
     Transform door;
     [Tooltip("Pivot/Hinge-Transform am Scharnier (Rotationspunkt).")]
     public Transform pivot;
 
     [Header("Rotation")]
+    [SerializeField]
     [Tooltip("Rotationsachse in LOCAL SPACE des Pivot (z.B. (1,0,0) = lokale X-Achse).")]
     Vector3 localAxis = Vector3.right;
+    [SerializeField]
     [Tooltip("Winkel für 'offen' (in Grad). Positiv oder negativ je nach gewüfcnschter Richtung.")]
     float openAngle = -75f;
 
     [Header("Animation")]
+    [SerializeField]
     [Tooltip("Gesamtdauer (Sekunden) von ganz zu \u0019e ganz auf.")]
     float duration = 0.55f;
+    [SerializeField]
     [Tooltip("Winkel-Verlauf (0..1). 0 = geschlossen, 1 = offen.")]
     AnimationCurve angleCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
     [Tooltip("(Veraltet) Wurde fr\u007Fher f\u007Fr konstante Drehgeschwindigkeit genutzt. Jetzt bestimmt 'duration' + 'angleCurve' die Bewegung.")]

@@ -19,6 +19,7 @@ public class FrameLimiter : MonoBehaviour
     public int activeRenderInterval = 1;
 
     float _lastInputTime;
+    bool _hasFocus = true;
 
     void Awake()
     {
@@ -39,14 +40,15 @@ public class FrameLimiter : MonoBehaviour
 
         bool idle = (Time.unscaledTime - _lastInputTime) >= idleSeconds;
 
-        // Render-Intervall dynamisch anpassen
-        UnityEngine.Rendering.OnDemandRendering.renderFrameInterval =
+        // Render-Intervall dynamisch anpassen (ohne Fokus gilt das aus OnApplicationFocus)
+        if (_hasFocus) UnityEngine.Rendering.OnDemandRendering.renderFrameInterval =
             idle ? Mathf.Max(1, idleRenderInterval)
                  : activeRenderInterval;
     }
 
     void OnApplicationFocus(bool hasFocus)
     {
+        _hasFocus = hasFocus;
         if (!hasFocus)
         {
             QualitySettings.vSyncCount = 0;

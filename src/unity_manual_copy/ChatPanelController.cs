@@ -52,6 +52,7 @@ namespace DALDARIO.UI
         // Private variablen
         private ChatSequenceController _chatSequenceController;
         private bool _chatIsOpen = false;
+        private Coroutine _autoHideRoutine;
 
         // Static property that emits true when ANY chat is active
         public static bool IsAnyChatActive { get; private set; } = false;
@@ -165,7 +166,7 @@ namespace DALDARIO.UI
             // Wenn automatisches Ausblenden aktiviert ist, starten wir einen Coroutine
             if (autoHideChatAfterSequence)
             {
-                StartCoroutine(AutoHideChatCoroutine());
+                _autoHideRoutine = StartCoroutine(AutoHideChatCoroutine());
             }
         }
 
@@ -242,6 +243,12 @@ namespace DALDARIO.UI
                 _chatIsOpen = true;
             }
 
+            // Ein noch wartendes Auto-Hide gehört zum vorigen Öffnen
+            if (_autoHideRoutine != null)
+            {
+                StopCoroutine(_autoHideRoutine);
+            }
+
             // Aktiviere das Chat-System
             chatSequenceObject.SetActive(true);
 
@@ -277,8 +284,8 @@ namespace DALDARIO.UI
                 chatSequenceObject.SetActive(false);
             }
 
-            // Clear the global "any chat active" flag when the chat sequence is closed.
-            IsAnyChatActive = false;
+            // Clear the global "any chat active" flag when the chat sequence is closed, unless another chat is still open.
+            IsAnyChatActive = System.Array.Exists(FindObjectsOfType<ChatPanelController>(), c => c.chatSequenceObject != null && c.chatSequenceObject.activeSelf);
 
             // Panel-Switching: zurück zum ursprünglichen Panel
             if (enablePanelSwitching)

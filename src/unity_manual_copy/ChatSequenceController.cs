@@ -64,6 +64,7 @@ namespace DALDARIO.UI
 		public UnityEvent onSequenceCompleted;
 
 		private Coroutine _run;
+		private bool _sequenceEnded;
 		private bool? _buttonInitialActiveState;
 
 		public bool IsRunning { get { return _run != null; } }
@@ -155,7 +156,10 @@ namespace DALDARIO.UI
 				StopCoroutine(_run);
 			}
 			HideButtonForChat();
-			_run = StartCoroutine(RunSequence());
+			_sequenceEnded = false;
+			Coroutine run = StartCoroutine(RunSequence());
+			// A sequence that ended without waiting is not running anymore
+			_run = _sequenceEnded ? null : run;
 		}
 
 		public void StopSequence()
@@ -189,6 +193,7 @@ namespace DALDARIO.UI
 			// Basic guard
 			if (messages == null || messages.Count == 0)
 			{
+				_sequenceEnded = true;
 				yield break;
 			}
 
@@ -268,6 +273,7 @@ namespace DALDARIO.UI
 		private void CompleteSequence()
 		{
 			_run = null;
+			_sequenceEnded = true;
 
 			// 切换到第二个子物件
 			Debug.Log($"ChatSequenceController.RunSequence: Sequence completed. controlPanelChildViews={controlPanelChildViews}");

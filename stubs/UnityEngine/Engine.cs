@@ -33,7 +33,7 @@ namespace UnityEngine
         internal static Touch[] touches = new Touch[0];
 
         public static Vector3 mousePosition => mouse;
-        public static bool GetMouseButton(int button) => buttons[button];
+        public static bool GetMouseButton(int button) => lastButtons[button];
         public static bool GetMouseButtonDown(int button) => down[button];
         public static bool GetMouseButtonUp(int button) => up[button];
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
@@ -42,10 +42,17 @@ namespace UnityEngine
         public static int touchCount => touches.Length;
         public static Touch GetTouch(int index) => touches[index];
 
-        // Down/Up gelten genau für den Frame, in dem sich der Zustand geändert hat.
+        // Down/Up gelten genau für den Frame, in dem sich der Zustand geändert hat. Wie im Player
+        // (simulateMouseWithTouches ist dort an) führt ein Finger die Maus und hält die linke Taste.
         internal static void BeginFrame()
         {
-            for (int i = 0; i < 3; i++) { down[i] = buttons[i] && !lastButtons[i]; up[i] = !buttons[i] && lastButtons[i]; lastButtons[i] = buttons[i]; }
+            bool touched = fingers.Count > 0;
+            if (touched) mouse = fingers.Values.First();
+            for (int i = 0; i < 3; i++)
+            {
+                bool held = buttons[i] || (i == 0 && touched);
+                down[i] = held && !lastButtons[i]; up[i] = !held && lastButtons[i]; lastButtons[i] = held;
+            }
             keysDown.Clear();
             keysDown.UnionWith(keys.Except(lastKeys));
             lastKeys.Clear(); lastKeys.UnionWith(keys);

@@ -271,7 +271,7 @@ public class SlidingDoorController : MonoBehaviour
 
         // Draw a quick path preview from closed (t=0) to open (t=1) relative to parent
         Gizmos.color = Color.yellow;
-        Vector3 prevWorld = door.parent ? door.parent.TransformPoint(originLocal) : door.TransformPoint(originLocal);
+        Vector3 prevWorld = door.parent ? door.parent.TransformPoint(originLocal) : originLocal;
         int segments = 20;
         for (int i = 1; i <= segments; i++)
         {
@@ -288,7 +288,7 @@ public class SlidingDoorController : MonoBehaviour
                 + backAxis    * (slideDistance   * backSign   * pb)
                 + upAxis      * (liftDistance                 * pl);
 
-            Vector3 nextWorld = door.parent ? door.parent.TransformPoint(offsetLocal) : door.TransformPoint(offsetLocal);
+            Vector3 nextWorld = door.parent ? door.parent.TransformPoint(offsetLocal) : offsetLocal;
             Gizmos.DrawLine(prevWorld, nextWorld);
             prevWorld = nextWorld;
         }

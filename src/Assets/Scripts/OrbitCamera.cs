@@ -162,13 +162,11 @@ public class OrbitCamera : MonoBehaviour
             _lastPointerPos = _pointerDownPos;
         }
 
-        // While held down, update pointer position and check if we've exceeded threshold
-        if (Input.GetMouseButton(0))
+        // While held down, update pointer position and check if we've exceeded threshold.
+        // If a preset snap happened recently, ignore input until mouse is released to avoid
+        // a single-frame sample being applied as a drag (the camera still moves to the snap pose).
+        if (Input.GetMouseButton(0) && !(Time.unscaledTime < _ignoreInputUntil || _ignoreUntilMouseRelease))
         {
-            // If a preset snap happened recently, ignore input until mouse is released to avoid
-            // a single-frame sample being applied as a drag.
-            if (Time.unscaledTime < _ignoreInputUntil || _ignoreUntilMouseRelease)
-                return;
             if (_isPointerDown && !_isDragging)
             {
                 float moveDist = (Input.mousePosition - (Vector3)_pointerDownPos).magnitude;
@@ -180,9 +178,8 @@ public class OrbitCamera : MonoBehaviour
                 }
                 else
                 {
-                    // Not yet a drag — ignore this frame to avoid click -> tiny pan
-                    // Keep waiting until motion threshold reached
-                    return;
+                    // Not yet a drag — ignore this frame's input to avoid click -> tiny pan
+                    // (the camera keeps following the target). Keep waiting until motion threshold reached
                 }
             }
 
@@ -217,7 +214,8 @@ public class OrbitCamera : MonoBehaviour
         }
     #endif
 
-        targetPitch = Mathf.Clamp(targetPitch, minPitch, maxPitch);
+        // After an explicit preset snap the pitch may stay below minPitch for a short time
+        targetPitch = Mathf.Clamp(targetPitch, Time.unscaledTime < _allowPitchBelowMinUntil ? -89.9f : minPitch, maxPitch);
 
         yaw = Mathf.LerpAngle(yaw, targetYaw, 1f - Mathf.Exp(-damping * Time.deltaTime));
         pitch = Mathf.Lerp(pitch, targetPitch, 1f - Mathf.Exp(-damping * Time.deltaTime));

@@ -15,11 +15,13 @@ public class PortraitAndTopHalfSetup : MonoBehaviour
         // Im Hochformat bleiben
         Screen.orientation = ScreenOrientation.Portrait;
 
-        // Optionale Standardauflösung für Editor/Desktop (schmaler Breite, 9:16)
+        // Optionale Standardauflösung für Editor/Desktop (schmaler Breite, 9:16); auf Mobile bleibt die native
+#if UNITY_STANDALONE || UNITY_EDITOR
         if (setStandaloneResolution)
         {
             Screen.SetResolution(1080, 1920, FullScreenMode.Windowed);
         }
+#endif
 
         // Kamera so anpassen, dass sie nur die obere Hälfte des Bildschirms rendert (nur wenn gewünscht)
         Camera cam = GetComponent<Camera>();
