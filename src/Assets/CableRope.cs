@@ -337,8 +337,8 @@ public class CableRope : MonoBehaviour
     {
         if (lr.sharedMaterial)
         {
-            float halfLen = Mathf.Max(0.01f, simulatePhysics ? cableLength : GetEffectiveLength());
-            lr.sharedMaterial.mainTextureScale = new Vector2(uvTilesPerMeter * halfLen, 1f);
+            float len = Mathf.Max(0.01f, simulatePhysics ? cableLength : GetEffectiveLength());
+            lr.sharedMaterial.mainTextureScale = new Vector2(uvTilesPerMeter * len, 1f);
         }
     }
 

@@ -176,8 +176,8 @@ public class CableRopeRandomizeAndGround : MonoBehaviour
 
             segRBs.Add(rb);
 
-            var cols = rb.GetComponent<CapsuleCollider>();
-            if (cols) segCols.Add(cols);
+            var col = rb.GetComponent<CapsuleCollider>();
+            if (col) segCols.Add(col);
 
             // Solver-Stabilität
             rb.solverIterations = solverIterations;
