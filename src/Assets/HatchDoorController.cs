@@ -21,17 +21,17 @@ public class HatchDoorController : MonoBehaviour
     [Tooltip("Rotationsachse in LOCAL SPACE des Pivot (z.B. (1,0,0) = lokale X-Achse).")]
     Vector3 localAxis = Vector3.right;
     [SerializeField]
-    [Tooltip("Winkel für 'offen' (in Grad). Positiv oder negativ je nach gewüfcnschter Richtung.")]
+    [Tooltip("Winkel für 'offen' (in Grad). Positiv oder negativ je nach gewünschter Richtung.")]
     float openAngle = -75f;
 
     [Header("Animation")]
     [SerializeField]
-    [Tooltip("Gesamtdauer (Sekunden) von ganz zu \u0019e ganz auf.")]
+    [Tooltip("Gesamtdauer (Sekunden) von ganz zu → ganz auf.")]
     float duration = 0.55f;
     [SerializeField]
     [Tooltip("Winkel-Verlauf (0..1). 0 = geschlossen, 1 = offen.")]
     AnimationCurve angleCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
-    [Tooltip("(Veraltet) Wurde fr\u007Fher f\u007Fr konstante Drehgeschwindigkeit genutzt. Jetzt bestimmt 'duration' + 'angleCurve' die Bewegung.")]
+    [Tooltip("(Veraltet) Wurde früher für konstante Drehgeschwindigkeit genutzt. Jetzt bestimmt 'duration' + 'angleCurve' die Bewegung.")]
     float speedDegPerSec = 120f;
 
     [Header("State")]
@@ -61,7 +61,7 @@ public class HatchDoorController : MonoBehaviour
         // a stable reference. This also simplifies per-instance setup in scenes where the pivot was not assigned.
         if (pivot == null)
         {
-            Debug.LogWarning($"[HatchDoorController] Kein Pivot gesetzt an '{name}'. Erstelle tempor�ren Pivot am T�r-Startpunkt.");
+            Debug.LogWarning($"[HatchDoorController] Kein Pivot gesetzt an '{name}'. Erstelle temporären Pivot am Tür-Startpunkt.");
             var p = new GameObject(name + "_Pivot_Auto");
             p.transform.SetPositionAndRotation(door.position, door.rotation);
             p.transform.SetParent(door.parent, true);
